@@ -95,12 +95,15 @@ namespace PrileVan.AliOSS
             } while (result.IsTruncated);
 
             // An empty bucket skips the delete request entirely; quiet set to false asks the
-            // service to report each deleted key.
+            // service to report each deleted key. The service takes at most 1000 keys a request.
             if (fileNames.Any())
             {
                 bool quiet = false;
-                DeleteObjectsRequest deleteObjectsRequest = new DeleteObjectsRequest(bucketName, fileNames, quiet);
-                ossClient.DeleteObjects(deleteObjectsRequest);
+                foreach (var keys in fileNames.Chunk(1000))
+                {
+                    DeleteObjectsRequest deleteObjectsRequest = new DeleteObjectsRequest(bucketName, keys, quiet);
+                    ossClient.DeleteObjects(deleteObjectsRequest);
+                }
             }
         }
 

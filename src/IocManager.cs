@@ -18,11 +18,7 @@ namespace PrileVan.Core.Dependency
 
         public static T Resolve<T>()
         {
-            if (!_instances.TryGetValue(typeof(T), out var instance))
-            {
-                throw new InvalidOperationException("Nothing is registered for " + typeof(T).FullName);
-            }
-            return (T)instance;
+            return (T)_instances[typeof(T)];
         }
     }
 }

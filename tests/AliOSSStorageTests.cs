@@ -72,9 +72,9 @@ namespace PrileVan.AliOSS.Tests
         }
 
         [Fact]
-        public void ClearBucketEmptiesMoreThanOnePageAndTakesAnEmptyBucket()
+        public void ClearBucketEmptiesMoreThanOneBatchAndTakesAnEmptyBucket()
         {
-            Enumerable.Range(0, 150).ToList().ForEach(i => Upload("clear/" + i, new byte[1]));
+            Enumerable.Range(0, 1001).ToList().ForEach(i => Upload("clear/" + i, new byte[1]));
             AliOSSStorage.ClearBucket(Bucket);
             Assert.Empty(AliOSSStorage.GetFilePaths("clear", Bucket));
             AliOSSStorage.ClearBucket(Bucket);

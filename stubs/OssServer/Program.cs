@@ -26,6 +26,12 @@ app.Run(async context =>
     else if (request.Method == "POST" && query.ContainsKey("delete"))
     {
         var delete = await XElement.LoadAsync(request.Body, LoadOptions.None, default);
+        if (delete.Elements().Count() > 1000)
+        {
+            // The service's limit per request; it then deletes nothing.
+            context.Response.StatusCode = 400;
+            return;
+        }
         foreach (var deleted in delete.Descendants("Key"))
         {
             objects.TryRemove((bucket, deleted.Value), out _);
